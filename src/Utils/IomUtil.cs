@@ -6,6 +6,8 @@ using Aras.IOM;
 
 namespace Fenromex.SP.Innovator.WebParts.Utils
 {
+    using Innovator = Aras.IOM.Innovator;
+
     class IomUtil
     {
         #region Internal Functions
