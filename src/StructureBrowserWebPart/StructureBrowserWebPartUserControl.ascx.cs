@@ -373,7 +373,7 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
                 {
                     string id = node.Substring(3);
                     sb.AppendLine(string.Format("document.getElementById('div{0}').style.display = 'none';", id));
-                    sb.AppendLine(string.Format("document.getElementById('img{0}').src = '~/_layouts/images/Fenromex.SP.Innovator.WebParts/Expand8x8.png';", id));
+                    sb.AppendLine(string.Format("document.getElementById('img{0}').src = '/_layouts/images/Fenromex.SP.Innovator.WebParts/Expand8x8.png';", id));
                 }
             }
 
