@@ -92,7 +92,7 @@ namespace Fenromex.SP.Innovator.WebParts.Tests
             Response = response;
             Html = response.Content.ReadAsStringAsync().Result;
             Assert.True(response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.Found, Html);
-            Fields = Regex.Matches(Html, "<input type=\"hidden\"[^>]*>").Cast<Match>()
+            Fields = Regex.Matches(Html, "<input type=\"hidden\"(?:[^>\"]|\"[^\"]*\")*>").Cast<Match>()
                 .Select(m => Attributes(m.Value))
                 .ToDictionary(a => a["name"], a => a.ContainsKey("value") ? a["value"] : string.Empty);
         }

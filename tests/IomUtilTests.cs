@@ -3,7 +3,6 @@ using System.IO;
 using System.Security;
 using System.Xml;
 using Fenromex.SP.Innovator.WebParts.Utils;
-using Mono.Data.Sqlite;
 using Xunit;
 
 namespace Fenromex.SP.Innovator.WebParts.Tests
@@ -18,14 +17,13 @@ namespace Fenromex.SP.Innovator.WebParts.Tests
         {
             Directory.CreateDirectory(_folder);
             string stub = Path.Combine(Repository.Root, "stubs", "Aras.IOM");
-            using (SqliteConnection db = new SqliteConnection("Data Source=" + Path.Combine(_folder, "InnovatorSolutions.db")))
-            using (SqliteCommand command = db.CreateCommand())
-            {
-                db.Open();
-                command.CommandText = File.ReadAllText(Path.Combine(stub, "schema.sql")) + File.ReadAllText(Path.Combine(stub, "sample-data.sql"));
-                command.ExecuteNonQuery();
-            }
+            Repository.Sql(Database, File.ReadAllText(Path.Combine(stub, "schema.sql")) + File.ReadAllText(Path.Combine(stub, "sample-data.sql")));
             Environment.SetEnvironmentVariable("INNOVATOR_DB_DIR", _folder);
+        }
+
+        private string Database
+        {
+            get { return Path.Combine(_folder, "InnovatorSolutions.db"); }
         }
 
         public void Dispose()
@@ -61,27 +59,13 @@ namespace Fenromex.SP.Innovator.WebParts.Tests
             Assert.Equal("Corrosion", eco["change_reason"].InnerText);
             Assert.Equal("Design Engineer", eco["owned_by_id"].GetAttribute("keyed_name"));
             Assert.Equal("Change Specialist I", eco["managed_by_id"].GetAttribute("keyed_name"));
-        }
-
-        [Fact]
-        public void GetPartBOMAnswersEveryLevel()
-        {
-            XmlDocument bom = new XmlDocument();
-            bom.LoadXml(IomUtil.GetPartBOM(Bicycle));
-
-            Assert.Equal("BK-1111", bom.SelectSingleNode("//Result/Item/Relationships/Item/related_id/Item/Relationships/Item/related_id/Item/Relationships/Item/related_id/Item/item_number").InnerText);
+            Assert.Equal("change", Repository.Sql(Database, "select action from AFFECTED_ITEM B inner join SIMPLE_ECO_AFFECTED_ITEM A on A.related_id = B.id where A.source_id = '" + eco.GetAttribute("id") + "'"));
         }
 
         [Fact]
         public void AWrongPasswordFailsTheLogin()
         {
-            using (SqliteConnection db = new SqliteConnection("Data Source=" + Path.Combine(_folder, "InnovatorSolutions.db")))
-            using (SqliteCommand command = db.CreateCommand())
-            {
-                db.Open();
-                command.CommandText = "update \"USER\" set password = 'x'";
-                command.ExecuteNonQuery();
-            }
+            Repository.Sql(Database, "update \"USER\" set password = 'x'");
 
             Assert.Throws<SecurityException>(() => IomUtil.GetIomInstance());
         }

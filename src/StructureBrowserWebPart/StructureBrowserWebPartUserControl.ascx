@@ -19,7 +19,7 @@
 <asp:HiddenField ID="hdnCurrentStructureXml" runat="server" />
 <asp:HiddenField ID="hdnSelectedClientId" runat="server" />
 <div>
-    <asp:Button runat="server" Text="Create Workspace" OnClick="OnCreateSite" />
-    <asp:Button runat="server" Text="Start Change Request" OnClick="OnInitChangeRequest" />
+    <asp:Button ID="btnCreateSite" runat="server" Text="Create Workspace" OnClick="OnCreateSite" />
+    <asp:Button ID="btnInitChangeRequest" runat="server" Text="Start Change Request" OnClick="OnInitChangeRequest" />
 </div>
 <asp:Label ID="lblStructure" runat="server" />
