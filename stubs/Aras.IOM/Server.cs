@@ -94,7 +94,7 @@ namespace Aras.IOM
             return item;
         }
 
-        /// <summary>The plain properties of a request; an item property (nested Item) is not a plain one</summary>
+        /// <summary>The properties of an item: its elements but Relationships</summary>
         private static IEnumerable<XmlElement> Properties(XmlElement aml)
         {
             return aml.ChildNodes.OfType<XmlElement>().Where(p => p.Name != "Relationships");

@@ -62,26 +62,29 @@ namespace Microsoft.SharePoint
 
         public SPFolderCollection SubFolders
         {
-            get { return new SPFolderCollection(_web, _url); }
+            get { return new SPFolderCollection(this); }
+        }
+
+        internal SPFolder SubFolder(string name)
+        {
+            string url = (_url + "/" + name).Trim('/');
+            Directory.CreateDirectory(_web.PhysicalPath(url));
+            return new SPFolder(_web, url);
         }
     }
 
     public class SPFolderCollection
     {
-        private readonly SPWeb _web;
-        private readonly string _url;
+        private readonly SPFolder _parent;
 
-        internal SPFolderCollection(SPWeb web, string url)
+        internal SPFolderCollection(SPFolder parent)
         {
-            _web = web;
-            _url = url;
+            _parent = parent;
         }
 
         public SPFolder Add(string strUrl)
         {
-            string url = (_url + "/" + strUrl).Trim('/');
-            Directory.CreateDirectory(_web.PhysicalPath(url));
-            return new SPFolder(_web, url);
+            return _parent.SubFolder(strUrl);
         }
     }
 }

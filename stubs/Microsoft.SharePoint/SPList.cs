@@ -28,14 +28,13 @@ namespace Microsoft.SharePoint
 
     public class SPListTemplate
     {
-        public string Name { get; internal set; }
     }
 
     public class SPListTemplateCollection
     {
         public SPListTemplate this[string strListName]
         {
-            get { return new SPListTemplate { Name = strListName }; }
+            get { return new SPListTemplate(); }
         }
     }
 
@@ -176,7 +175,7 @@ namespace Microsoft.SharePoint
 
         public string Title { get; }
 
-        public SPFieldType Type { get; }
+        internal SPFieldType Type { get; }
     }
 
     public class SPFieldUrl : SPField
@@ -265,7 +264,7 @@ namespace Microsoft.SharePoint
 
         public int ID { get; internal set; }
 
-        public SPList ParentList { get; }
+        internal SPList ParentList { get; }
 
         public SPWorkflowCollection Workflows { get; } = new SPWorkflowCollection();
 
