@@ -38,18 +38,9 @@ namespace Fenromex.SP.Innovator.WebParts.Tests
             _process.BeginOutputReadLine();
             _process.BeginErrorReadLine();
 
-            for (DateTime until = DateTime.Now.AddMinutes(5); ; Thread.Sleep(1000))
+            for (DateTime until = DateTime.Now.AddMinutes(5); !Ready(); Thread.Sleep(1000))
             {
-                try
-                {
-                    if (Client.GetAsync(Url + "/SitePages/Home.aspx").Result.StatusCode == HttpStatusCode.OK)
-                    {
-                        break;
-                    }
-                }
-                catch (AggregateException) when (DateTime.Now < until && !_process.HasExited)
-                {
-                }
+                Assert.True(DateTime.Now < until && !_process.HasExited, "The host did not start.");
             }
         }
 
@@ -65,6 +56,18 @@ namespace Fenromex.SP.Innovator.WebParts.Tests
         public Page Open(string path)
         {
             return new Page(this, Url + path, Client.GetAsync(Url + path).Result);
+        }
+
+        private bool Ready()
+        {
+            try
+            {
+                return Client.GetAsync(Url + "/SitePages/Home.aspx").Result.StatusCode == HttpStatusCode.OK;
+            }
+            catch (AggregateException)
+            {
+                return false;
+            }
         }
 
         public void Dispose()
