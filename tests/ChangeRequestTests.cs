@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Net;
 using Xunit;
 
@@ -24,11 +23,6 @@ namespace Fenromex.SP.Innovator.WebParts.Tests
             Assert.Equal(HttpStatusCode.Found, done.Response.StatusCode);
         }
 
-        private object Sql(string sql)
-        {
-            return Repository.Sql(Path.Combine(_host.WebRoot, "App_Data", "InnovatorSolutions.db"), sql);
-        }
-
         [Fact]
         public void TheButtonOpensTheFormWithThePartsIdOwnerAndNumber()
         {
@@ -51,10 +45,10 @@ namespace Fenromex.SP.Innovator.WebParts.Tests
             {
                 string where = " from SIMPLE_ECO E inner join SIMPLE_ECO_AFFECTED_ITEM A on A.source_id = E.id inner join AFFECTED_ITEM B on A.related_id = B.id"
                     + " where B.affected_id = '" + Frame + "' and B.action = 'change' and E.description = '" + description + "'";
-                Assert.Equal(1L, Sql("select count(*)" + where));
-                Assert.Equal("Design Engineer|Change Specialist I", Sql("select (select name from IDENTITY where id = E.owned_by_id) || '|' || (select name from IDENTITY where id = E.managed_by_id)" + where));
+                Assert.Equal(1L, _host.Sql("select count(*)" + where));
+                Assert.Equal("Design Engineer|Change Specialist I", _host.Sql("select (select name from IDENTITY where id = E.owned_by_id) || '|' || (select name from IDENTITY where id = E.managed_by_id)" + where));
             }
-            Assert.Equal("Weight", Sql("select change_reason from SIMPLE_ECO where description = 'Lighter frame'"));
+            Assert.Equal("Weight", _host.Sql("select change_reason from SIMPLE_ECO where description = 'Lighter frame'"));
 
             Page home = _host.Open(StructureBrowserTests.Home);
             Page frame = home.PostBack(home.LinkTarget("BK-1100 Frame Assembly"));

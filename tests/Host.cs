@@ -53,6 +53,12 @@ namespace Fenromex.SP.Innovator.WebParts.Tests
             get { return System.IO.Path.Combine(Repository.Root, ".webroot"); }
         }
 
+        /// <summary>Runs SQL against the host's Innovator database</summary>
+        public object Sql(string sql)
+        {
+            return Repository.Sql(System.IO.Path.Combine(WebRoot, "App_Data", "InnovatorSolutions.db"), sql);
+        }
+
         public Page Open(string path)
         {
             return new Page(this, Url + path, Client.GetAsync(Url + path).Result);

@@ -46,7 +46,7 @@ namespace Fenromex.SP.Innovator.WebParts.Tests
 
             string workspaces = _host.Open("/_layouts/listview.aspx?List=Workspaces").Html;
             Assert.Single(Regex.Matches(workspaces, "<td>BK-1000</td>").Cast<Match>());
-            Assert.Equal("BK-1000 - Rev B", Repository.Sql(Path.Combine(_host.WebRoot, "App_Data", "InnovatorSolutions.db"), "select url_workspace from PART where id = '" + IomUtilTests.Bicycle + "'"));
+            Assert.Equal("BK-1000 - Rev B", _host.Sql("select url_workspace from PART where id = '" + IomUtilTests.Bicycle + "'"));
         }
     }
 }

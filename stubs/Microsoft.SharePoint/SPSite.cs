@@ -77,13 +77,13 @@ namespace Microsoft.SharePoint
             internal readonly List<SPList> Lists = new List<SPList>();
         }
 
-        private readonly string _authority;
-
         internal SPWeb(string authority, string path)
         {
-            _authority = authority;
+            Authority = authority;
             ServerRelativePath = path;
         }
+
+        internal string Authority { get; }
 
         internal string ServerRelativePath { get; }
 
@@ -132,7 +132,7 @@ namespace Microsoft.SharePoint
 
         public string Url
         {
-            get { return _authority + ServerRelativePath; }
+            get { return Authority + ServerRelativePath; }
         }
 
         public SPWebCollection Webs
@@ -186,7 +186,7 @@ namespace Microsoft.SharePoint
         /// <summary>The sub-web of that name; its Exists is false when there is none</summary>
         public SPWeb this[string name]
         {
-            get { return new SPWeb(new Uri(_parent.Url).GetLeftPart(UriPartial.Authority), SPUrlUtility.CombineUrl(_parent.ServerRelativePath, name)); }
+            get { return new SPWeb(_parent.Authority, SPUrlUtility.CombineUrl(_parent.ServerRelativePath, name)); }
         }
 
         public SPWeb this[Guid id]
