@@ -8,6 +8,7 @@ namespace Fenromex.SP.Innovator.WebParts.Tests
     public class StructureBrowserTests
     {
         internal const string Home = "/SitePages/Home.aspx?ID=" + IomUtilTests.Bicycle;
+        internal const string UnknownPart = "/SitePages/Home.aspx?ID=10000000000000000000000000009999";
         private readonly Host _host;
 
         public StructureBrowserTests(Host host)
@@ -25,6 +26,8 @@ namespace Fenromex.SP.Innovator.WebParts.Tests
                 Assert.NotEqual(string.Empty, page.LinkTarget(part));
             }
             Assert.Contains("<th>item_number</th><td>BK-1000</td>", page.Data);
+            Assert.Equal(string.Empty, page.Field("hdnInnovatorPassword"));
+            Assert.Contains("No records found", _host.Open(UnknownPart).Data);
             Assert.Contains("No item specified", _host.Open("/SitePages/Home.aspx").Html);
         }
 

@@ -87,7 +87,6 @@ namespace Fenromex.SP.Innovator.WebParts.CompositeWebPart
                 this.hdnCurrentDisplayState.Value = DisplayState.Attributes.ToString();
                 this.hdnInnovatorDatabaseName.Value = Settings.InnovatorDatabaseName;
                 this.hdnInnovatorUserName.Value = Settings.InnovatorUserName;
-                this.hdnInnovatorPassword.Value = Settings.InnovatorPassword;
                 this.hdnInnovatorServerUrl.Value = Settings.InnovatorServerUrl;
                 this.btnAttributes.CssClass = "tabActive";
             }
@@ -204,7 +203,8 @@ namespace Fenromex.SP.Innovator.WebParts.CompositeWebPart
                 XmlNamespaceManager nameManager = new XmlNamespaceManager(navigator.NameTable);
                 nameManager.AddNamespace("SOAP-ENV", "http://schemas.xmlsoap.org/soap/envelope/");
 
-                string idValue = navigator.SelectSingleNode("//SOAP-ENV:Envelope/SOAP-ENV:Body/Result/Item/id", nameManager).Value;
+                XPathNavigator idNode = navigator.SelectSingleNode("//SOAP-ENV:Envelope/SOAP-ENV:Body/Result/Item/id", nameManager);
+                string idValue = idNode == null ? string.Empty : idNode.Value;
                 string url3dValue = string.Empty;
                 
                 if (navigator.SelectSingleNode("//SOAP-ENV:Envelope/SOAP-ENV:Body/Result/Item/url_3d", nameManager) != null)
