@@ -51,7 +51,8 @@ namespace Fenromex.SP.Innovator.WebParts.Tests
         [Fact]
         public void CreatePartECOStoresTheEcoWithItsAffectedItemOwnerAndManager()
         {
-            IomUtil.CreatePartECO("10000000000000000000000000003000", "Brass bell", "Corrosion", "Design Engineer");
+            Assert.True(IomUtil.CreatePartECO("10000000000000000000000000003000", "Brass bell", "Corrosion", "Design Engineer"));
+            Assert.False(IomUtil.CreatePartECO("10000000000000000000000000003000", "Silver bell", "Corrosion", "Nobody"));
 
             XmlNodeList ecos = Items(IomUtil.GetPartECOs("10000000000000000000000000003000"));
             XmlElement eco = (XmlElement)ecos[0].ParentNode.SelectSingleNode("Item[description='Brass bell']");

@@ -52,8 +52,9 @@ namespace Fenromex.SP.Innovator.WebParts.Utils
 
             // create the ECO
             Item itm = simpleEco.apply();
+            ((HttpServerConnection)inn.getConnection()).Logout(true);
             
-            return true;
+            return !itm.isError();
         }
 
         /// <summary>
@@ -70,6 +71,7 @@ namespace Fenromex.SP.Innovator.WebParts.Utils
             Item itmPart = inn.newItem("Part", "get");
             itmPart.setID(id);
             Item res = itmPart.apply();
+            ((HttpServerConnection)inn.getConnection()).Logout(true);
 
             return res.ToString();
         }
@@ -95,6 +97,7 @@ namespace Fenromex.SP.Innovator.WebParts.Utils
             getItemRepeatConfig.addRelationship(bomLoop);
 
             Item res = getItemRepeatConfig.apply();
+            ((HttpServerConnection)inn.getConnection()).Logout(true);
 
             return res.ToString();
         }
@@ -121,6 +124,7 @@ namespace Fenromex.SP.Innovator.WebParts.Utils
             part.addRelationship(partAffected);
             
             Item res = part.apply();
+            ((HttpServerConnection)inn.getConnection()).Logout(true);
 
             return res.ToString();
         }
@@ -140,6 +144,7 @@ namespace Fenromex.SP.Innovator.WebParts.Utils
             simpleEco.setAttribute("where", string.Format("SIMPLE_ECO.id in (select source_id from SIMPLE_ECO_AFFECTED_ITEM A inner join AFFECTED_ITEM B on A.related_id = B.id where B.affected_id in (select id from PART where config_id = (select config_id from PART where id = '{0}')))", id == null ? null : id.Replace("'", "''")));
 
             Item res = simpleEco.apply();
+            ((HttpServerConnection)inn.getConnection()).Logout(true);
 
             return res.ToString();
         }
@@ -173,8 +178,9 @@ namespace Fenromex.SP.Innovator.WebParts.Utils
             }
 
             Item updated = newPart.apply();
+            ((HttpServerConnection)inn.getConnection()).Logout(true);
 
-            return true;
+            return !updated.isError();
         }
 
         public static Innovator GetIomInstance()

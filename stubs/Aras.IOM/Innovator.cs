@@ -20,7 +20,11 @@ namespace Aras.IOM
         }
     }
 
-    public class HttpServerConnection
+    public interface IServerConnection
+    {
+    }
+
+    public class HttpServerConnection : IServerConnection
     {
         private readonly string _userName;
         private readonly string _password;
@@ -40,6 +44,11 @@ namespace Aras.IOM
             Item result = new Item(null, Server.Login(_userName, _password));
             _loggedIn = !result.isError();
             return result;
+        }
+
+        public void Logout(bool unlockOnLogout)
+        {
+            _loggedIn = false;
         }
 
         internal XmlDocument Apply(XmlElement aml)
@@ -63,6 +72,11 @@ namespace Aras.IOM
             {
                 return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
             }
+        }
+
+        public IServerConnection getConnection()
+        {
+            return _connection;
         }
 
         public Item newItem(string itemTypeName, string action)
