@@ -8,31 +8,33 @@ namespace Fenromex.SP.Innovator.WebParts.ChangeRequestEventReceiver
     {
         public override void WorkflowCompleted(SPWorkflowEventProperties properties)
         {
-            SPSite site = new SPSite(properties.WebUrl);
-            SPWeb web = site.OpenWeb();
-            SPList changeRequestList = web.Lists["Change Requests"];
-            bool itemFound = false;
-
-            foreach (SPListItem item in changeRequestList.Items)
+            using (SPSite site = new SPSite(properties.WebUrl))
+            using (SPWeb web = site.OpenWeb())
             {
-                foreach(SPWorkflow workflow in item.Workflows)
+                SPList changeRequestList = web.Lists["Change Requests"];
+                bool itemFound = false;
+
+                foreach (SPListItem item in changeRequestList.Items)
                 {
-                    if (workflow.InstanceId == properties.InstanceId)
+                    foreach(SPWorkflow workflow in item.Workflows)
                     {
-                        string partId = item.GetFormattedValue("Part Id"); 
-                        string description = item.GetFormattedValue("Description"); 
-                        string owner = item.GetFormattedValue("Owner"); 
-                        string reason = item.GetFormattedValue("Reason"); 
+                        if (workflow.InstanceId == properties.InstanceId)
+                        {
+                            string partId = item.GetFormattedValue("Part Id"); 
+                            string description = item.GetFormattedValue("Description"); 
+                            string owner = item.GetFormattedValue("Owner"); 
+                            string reason = item.GetFormattedValue("Reason"); 
                         
-                        IomUtil.CreatePartECO(partId, description, reason, owner);
-                        itemFound = true;
+                            IomUtil.CreatePartECO(partId, description, reason, owner);
+                            itemFound = true;
+                            break;
+                        }
+                    }
+
+                    if (itemFound)
+                    {
                         break;
                     }
-                }
-
-                if (itemFound)
-                {
-                    break;
                 }
             }
 
