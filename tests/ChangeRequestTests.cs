@@ -33,6 +33,9 @@ namespace Fenromex.SP.Innovator.WebParts.Tests
             string location = Uri.UnescapeDataString(redirect.Response.Headers.Location.ToString());
             Assert.StartsWith(_host.Url + "/_layouts/FormServer.aspx?", location);
             Assert.Contains("&ID=" + IomUtilTests.Bicycle + "&Owner=Design Engineer&PartNo=BK-1000", location);
+
+            Page unknown = _host.Open(StructureBrowserTests.UnknownPart);
+            Assert.Equal(HttpStatusCode.OK, unknown.PostBack(string.Empty, unknown.Button("Start Change Request"), "Start Change Request").Response.StatusCode);
         }
 
         [Fact]

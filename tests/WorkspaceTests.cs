@@ -32,6 +32,9 @@ namespace Fenromex.SP.Innovator.WebParts.Tests
                 Assert.Equal(_host.Url + "/BK-1000 - Rev B", Uri.UnescapeDataString(redirect.Response.Headers.Location.ToString()));
             }
 
+            Page unknown = _host.Open(StructureBrowserTests.UnknownPart);
+            Assert.Equal(HttpStatusCode.OK, unknown.PostBack(string.Empty, unknown.Button("Create Workspace"), "Create Workspace").Response.StatusCode);
+
             string documents = Path.Combine(_host.WebRoot, "BK-1000 - Rev B", "Shared Documents");
             Assert.Equal(new[] { "Summary Report of Part_BK-1000 - Rev B.xlsx" }, Directory.GetFiles(documents).Select(Path.GetFileName));
             using (XLWorkbook report = new XLWorkbook(Path.Combine(documents, "Summary Report of Part_BK-1000 - Rev B.xlsx")))

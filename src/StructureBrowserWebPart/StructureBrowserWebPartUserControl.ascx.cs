@@ -53,6 +53,7 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
                 if (!string.IsNullOrEmpty(id))
                 {
                     this.hdnCurrentItem.Value = IomUtil.GetPart(id);
+                    this.ViewState["CurrentItem"] = this.hdnCurrentItem.Value;
                     string structureXml = IomUtil.GetPartBOM(id);
                     this.hdnCurrentStructureXml.Value = structureXml;
                     this.ViewState["CurrentStructureXml"] = structureXml;
@@ -74,24 +75,26 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
             string urlThumbnail = string.Empty;
             string siteName = string.Empty;
 
-            SPWeb mySite = GetWorkspace(out itemId, out itemNo, out rev, out urlThumbnail, out siteName);
-            
-            if (mySite != null)
+            using (SPWeb mySite = GetWorkspace(out itemId, out itemNo, out rev, out urlThumbnail, out siteName))
             {
-                this.RecordWorkspace(mySite, itemNo, rev, urlThumbnail);
+                if (mySite != null)
+                {
+                    this.RecordWorkspace(mySite, itemNo, rev, urlThumbnail);
 
-                Dictionary<string, string> props = new Dictionary<string, string>();
-                props.Add("url_workspace", siteName);
-                Dictionary<string, string> attrs = new Dictionary<string, string>();
-                attrs.Add("version", "0");
-                IomUtil.UpdatePart(itemId, props, attrs);
+                    Dictionary<string, string> props = new Dictionary<string, string>();
+                    props.Add("url_workspace", siteName);
+                    Dictionary<string, string> attrs = new Dictionary<string, string>();
+                    attrs.Add("version", "0");
+                    IomUtil.UpdatePart(itemId, props, attrs);
 
-                Aras.IOM.Innovator innovator = IomUtil.GetIomInstance();
+                    Aras.IOM.Innovator innovator = IomUtil.GetIomInstance();
 
-                string destUrl = mySite.Url + "/Shared Documents/Summary Report of Part_" + siteName + ".xlsx";
-                UploadExcelFile(innovator, itemId, destUrl, SPContext.Current.Site.Url);
+                    string destUrl = mySite.Url + "/Shared Documents/Summary Report of Part_" + siteName + ".xlsx";
+                    UploadExcelFile(innovator, itemId, destUrl, SPContext.Current.Site.Url);
+                    ((Aras.IOM.HttpServerConnection)innovator.getConnection()).Logout(true);
 
-                Response.Redirect(mySite.Url);
+                    Response.Redirect(mySite.Url);
+                }
             }
         }
 
@@ -104,7 +107,13 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
                 XmlNamespaceManager manager = new XmlNamespaceManager(nav.NameTable);
                 manager.AddNamespace("SOAP-ENV", "http://schemas.xmlsoap.org/soap/envelope/");
 
-                string id = nav.SelectSingleNode("//SOAP-ENV:Envelope/SOAP-ENV:Body/Result/Item/id", manager).Value;
+                XPathNavigator idNode = nav.SelectSingleNode("//SOAP-ENV:Envelope/SOAP-ENV:Body/Result/Item/id", manager);
+                if (idNode == null)
+                {
+                    return;
+                }
+
+                string id = idNode.Value;
                 string keyed_name = nav.SelectSingleNode("//SOAP-ENV:Envelope/SOAP-ENV:Body/Result/Item/owned_by_id/@keyed_name", manager).Value;
                 string itemNo = nav.SelectSingleNode("//SOAP-ENV:Envelope/SOAP-ENV:Body/Result/Item/item_number", manager).Value;
 
@@ -131,6 +140,7 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
                 this.hdnSelectedClientId.Value = lb.ClientID;
 
                 this.hdnCurrentItem.Value = IomUtil.GetPart(lb.CommandArgument);
+                this.ViewState["CurrentItem"] = this.hdnCurrentItem.Value;
             }
         }
 
@@ -172,17 +182,23 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
             siteName = string.Empty;
             urlThumbnail = string.Empty;
 
-            if (string.IsNullOrEmpty(hdnCurrentItem.Value))
+            if (string.IsNullOrEmpty(this.ViewState["CurrentItem"] as string))
             {
                 return null;
             }
 
-            XPathDocument soap = new XPathDocument(new StringReader(hdnCurrentItem.Value));
+            XPathDocument soap = new XPathDocument(new StringReader(this.ViewState["CurrentItem"] as string));
             XPathNavigator nav = soap.CreateNavigator();
             XmlNamespaceManager manager = new XmlNamespaceManager(nav.NameTable);
             manager.AddNamespace("SOAP-ENV", "http://schemas.xmlsoap.org/soap/envelope/");
 
-            id = nav.SelectSingleNode("//SOAP-ENV:Envelope/SOAP-ENV:Body/Result/Item/id", manager).Value;
+            XPathNavigator idNode = nav.SelectSingleNode("//SOAP-ENV:Envelope/SOAP-ENV:Body/Result/Item/id", manager);
+            if (idNode == null)
+            {
+                return null;
+            }
+
+            id = idNode.Value;
             itemNo = nav.SelectSingleNode("//SOAP-ENV:Envelope/SOAP-ENV:Body/Result/Item/item_number", manager).Value;
             rev = nav.SelectSingleNode("//SOAP-ENV:Envelope/SOAP-ENV:Body/Result/Item/major_rev", manager).Value;
             if (nav.SelectSingleNode("//SOAP-ENV:Envelope/SOAP-ENV:Body/Result/Item/url_thumbnail", manager) != null)
@@ -203,10 +219,12 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
 
             siteName = string.Format("{0} - Rev {1}", itemNo, rev);
 
-            if (SPContext.Current.Web.Webs[siteName].Exists)
+            SPWeb existingSite = SPContext.Current.Web.Webs[siteName];
+            if (existingSite.Exists)
             {
-                return SPContext.Current.Web.Webs[siteName];
+                return existingSite;
             }
+            existingSite.Dispose();
 
             uint localeId = Convert.ToUInt32(1033);
             SPWebTemplateCollection webTemplates = SPContext.Current.Site.GetWebTemplates(localeId);
@@ -319,7 +337,9 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
                 workspacesList.Fields.Add("Thumbnail", SPFieldType.URL, false);
                 
                 // show the thumbnail as a picture
-                (workspacesList.Fields["Thumbnail"] as SPFieldUrl).DisplayFormat = SPUrlFieldFormatType.Image;
+                SPFieldUrl thumbnailField = workspacesList.Fields["Thumbnail"] as SPFieldUrl;
+                thumbnailField.DisplayFormat = SPUrlFieldFormatType.Image;
+                thumbnailField.Update();
 
                 workspacesList.OnQuickLaunch = true;
 
@@ -438,10 +458,10 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
 
         private string GetPartThumbnailUrl()
         {
-            if (string.IsNullOrEmpty(this.hdnCurrentItem.Value))
+            if (string.IsNullOrEmpty(this.ViewState["CurrentItem"] as string))
                 return string.Empty;
 
-            XPathDocument soap = new XPathDocument(new StringReader(this.hdnCurrentItem.Value));
+            XPathDocument soap = new XPathDocument(new StringReader(this.ViewState["CurrentItem"] as string));
             XPathNavigator nav = soap.CreateNavigator();
             XmlNamespaceManager manager = new XmlNamespaceManager(nav.NameTable);
             manager.AddNamespace("SOAP-ENV", "http://schemas.xmlsoap.org/soap/envelope/");
@@ -464,7 +484,8 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
             {
                 string fullThumbnailUrl = rootUrl + (thumbnailUrl.StartsWith("/") ? "" : "/") + thumbnailUrl;
 
-                using (SPWeb partSpWeb = new SPSite(fullThumbnailUrl).OpenWeb())
+                using (SPSite partSpSite = new SPSite(fullThumbnailUrl))
+                using (SPWeb partSpWeb = partSpSite.OpenWeb())
                 {
                     SPFile file = partSpWeb.GetFile(fullThumbnailUrl);
 
@@ -487,7 +508,8 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
         {
             bool? result = null;
 
-            using (SPWeb destSpWeb = new SPSite(destUrl).OpenWeb())
+            using (SPSite destSpSite = new SPSite(destUrl))
+            using (SPWeb destSpWeb = destSpSite.OpenWeb())
             {
                 result = destSpWeb.GetFile(destUrl).Exists;
             }
@@ -501,7 +523,8 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
             {
                 byte[] fileBytes = ((MemoryStream)stream).ToArray();
 
-                using (SPWeb destSpWeb = new SPSite(destUrl).OpenWeb())
+                using (SPSite destSpSite = new SPSite(destUrl))
+                using (SPWeb destSpWeb = destSpSite.OpenWeb())
                 {
                     if (!destSpWeb.GetFile(destUrl).Exists)
                     {
@@ -540,21 +563,19 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
         {
             SPListItemCollection result = null;
 
-            using (SPSite mySite = new SPSite(rootUrl))
-            {
-                SPList myList = mySite.RootWeb.Lists["Change Requests"];
+            // the items are read after this returns: the request's own site, which SharePoint disposes, keeps them valid
+            SPList myList = SPContext.Current.Site.RootWeb.Lists["Change Requests"];
 
-                SPQuery spquery = new SPQuery();
-                string myIDQuery = string.Format("<Where><Eq><FieldRef Name='{0}' /><Value Type='Text'>{1}</Value></Eq></Where>", myList.Fields["Part Id"].InternalName, System.Security.SecurityElement.Escape(partID));
-                spquery.Query = myIDQuery;
-                try
-                {
-                    result = myList.GetItems(spquery);
-                }
-                catch (Exception spex)
-                {
-                    throw;
-                }
+            SPQuery spquery = new SPQuery();
+            string myIDQuery = string.Format("<Where><Eq><FieldRef Name='{0}' /><Value Type='Text'>{1}</Value></Eq></Where>", myList.Fields["Part Id"].InternalName, System.Security.SecurityElement.Escape(partID));
+            spquery.Query = myIDQuery;
+            try
+            {
+                result = myList.GetItems(spquery);
+            }
+            catch (Exception spex)
+            {
+                throw;
             }
 
             return result;

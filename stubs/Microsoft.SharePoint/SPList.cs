@@ -176,6 +176,10 @@ namespace Microsoft.SharePoint
         public string Title { get; }
 
         internal SPFieldType Type { get; }
+
+        public void Update()
+        {
+        }
     }
 
     public class SPFieldUrl : SPField
