@@ -91,7 +91,7 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
 
                     string destUrl = mySite.Url + "/Shared Documents/Summary Report of Part_" + siteName + ".xlsx";
                     UploadExcelFile(innovator, itemId, destUrl, SPContext.Current.Site.Url);
-                    ((Aras.IOM.HttpServerConnection)innovator.getConnection()).Logout(true);
+                    IomUtil.ReleaseIomInstance(innovator);
 
                     Response.Redirect(mySite.Url);
                 }

@@ -52,7 +52,7 @@ namespace Fenromex.SP.Innovator.WebParts.Utils
 
             // create the ECO
             Item itm = simpleEco.apply();
-            ((HttpServerConnection)inn.getConnection()).Logout(true);
+            ReleaseIomInstance(inn);
             
             return !itm.isError();
         }
@@ -71,7 +71,7 @@ namespace Fenromex.SP.Innovator.WebParts.Utils
             Item itmPart = inn.newItem("Part", "get");
             itmPart.setID(id);
             Item res = itmPart.apply();
-            ((HttpServerConnection)inn.getConnection()).Logout(true);
+            ReleaseIomInstance(inn);
 
             return res.ToString();
         }
@@ -97,7 +97,7 @@ namespace Fenromex.SP.Innovator.WebParts.Utils
             getItemRepeatConfig.addRelationship(bomLoop);
 
             Item res = getItemRepeatConfig.apply();
-            ((HttpServerConnection)inn.getConnection()).Logout(true);
+            ReleaseIomInstance(inn);
 
             return res.ToString();
         }
@@ -124,7 +124,7 @@ namespace Fenromex.SP.Innovator.WebParts.Utils
             part.addRelationship(partAffected);
             
             Item res = part.apply();
-            ((HttpServerConnection)inn.getConnection()).Logout(true);
+            ReleaseIomInstance(inn);
 
             return res.ToString();
         }
@@ -144,7 +144,7 @@ namespace Fenromex.SP.Innovator.WebParts.Utils
             simpleEco.setAttribute("where", string.Format("SIMPLE_ECO.id in (select source_id from SIMPLE_ECO_AFFECTED_ITEM A inner join AFFECTED_ITEM B on A.related_id = B.id where B.affected_id in (select id from PART where config_id = (select config_id from PART where id = '{0}')))", id == null ? null : id.Replace("'", "''")));
 
             Item res = simpleEco.apply();
-            ((HttpServerConnection)inn.getConnection()).Logout(true);
+            ReleaseIomInstance(inn);
 
             return res.ToString();
         }
@@ -178,7 +178,7 @@ namespace Fenromex.SP.Innovator.WebParts.Utils
             }
 
             Item updated = newPart.apply();
-            ((HttpServerConnection)inn.getConnection()).Logout(true);
+            ReleaseIomInstance(inn);
 
             return !updated.isError();
         }
@@ -201,6 +201,12 @@ namespace Fenromex.SP.Innovator.WebParts.Utils
             innovator = IomFactory.CreateInnovator(connection);
 
             return innovator;
+        }
+
+        public static void ReleaseIomInstance(Innovator innovator)
+        {
+            // logout from innovator server, ending the session that GetIomInstance opened
+            ((HttpServerConnection)innovator.getConnection()).Logout(true);
         }
 
         #endregion Internal Functions
