@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Fenromex.SP.Innovator.WebParts.Tests
 {
-    /// <summary>Jobs 5, 9 and 11: the change request form, its workflow's ECO, the Tasks tab</summary>
+    /// <summary>The change request form, its workflow's ECO, the Tasks tab</summary>
     [Collection("Host")]
     public class ChangeRequestTests
     {

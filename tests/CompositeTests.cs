@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Fenromex.SP.Innovator.WebParts.Tests
 {
-    /// <summary>Jobs 6-10: the Composite web part's tabs over the selected part</summary>
+    /// <summary>The Composite web part's tabs over the selected part</summary>
     [Collection("Host")]
     public class CompositeTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Fenromex.SP.Innovator.WebParts.Tests
 {
-    /// <summary>The Innovator rules the jobs rest on, through IomUtil against a fresh sample database</summary>
+    /// <summary>The Innovator rules the web parts rest on, through IomUtil against a fresh sample database</summary>
     public class IomUtilTests : IDisposable
     {
         internal const string Bicycle = "10000000000000000000000000001000";

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Fenromex.SP.Innovator.WebParts.Tests
 {
-    /// <summary>Jobs 1-3: the part's structure, selecting a part, collapsed nodes across postbacks</summary>
+    /// <summary>The part's structure, selecting a part, collapsed nodes across postbacks</summary>
     [Collection("Host")]
     public class StructureBrowserTests
     {

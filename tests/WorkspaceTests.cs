@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Fenromex.SP.Innovator.WebParts.Tests
 {
-    /// <summary>Job 4: the part's workspace, its record, its summary report</summary>
+    /// <summary>The part's workspace, its record, its summary report</summary>
     [Collection("Host")]
     public class WorkspaceTests
     {
