@@ -226,7 +226,7 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
             }
             existingSite.Dispose();
 
-            uint localeId = Convert.ToUInt32(1033);
+            uint localeId = 1033;
             SPWebTemplateCollection webTemplates = SPContext.Current.Site.GetWebTemplates(localeId);
             foreach (SPWebTemplate template in webTemplates)
             {
@@ -259,8 +259,7 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
                         }
                     });
 
-                    SPWeb mySite = SPContext.Current.Web.Webs[newSiteId];
-                    return mySite;
+                    return SPContext.Current.Web.Webs[newSiteId];
                 }
             }
             throw new ArgumentException("'Part Workspace' template not found.");
@@ -385,7 +384,7 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
         private void RestoreTreeState()
         {
             StringBuilder sb = new StringBuilder();
-            string[] collNodes = this.hdnCollapsedIds.Value.Split(char.Parse(","));
+            string[] collNodes = this.hdnCollapsedIds.Value.Split(',');
 
             foreach (string node in collNodes)
             {
@@ -470,9 +469,7 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
             if (thumbnailNode == null)
                 return string.Empty;
 
-            string thumbnailUrl = thumbnailNode.Value;
-
-            return thumbnailUrl;
+            return thumbnailNode.Value;
         }
 
         private System.Drawing.Image GetPartThumbnailImage(string rootUrl)

@@ -185,9 +185,6 @@ namespace Fenromex.SP.Innovator.WebParts.Utils
 
         public static Innovator GetIomInstance()
         {
-            // create innovator client
-            Innovator innovator = IomFactory.CreateInnovator(null);
-
             // create connection to innovator server
             HttpServerConnection connection = IomFactory.CreateHttpServerConnection(Settings.InnovatorServerUrl, Settings.InnovatorDatabaseName, Settings.InnovatorUserName, Settings.InnovatorPassword);
 
@@ -198,9 +195,8 @@ namespace Fenromex.SP.Innovator.WebParts.Utils
                 throw new SecurityException(string.Format("The requested login failed for user {0}.", Settings.InnovatorUserName));
             }
 
-            innovator = IomFactory.CreateInnovator(connection);
-
-            return innovator;
+            // create innovator client
+            return IomFactory.CreateInnovator(connection);
         }
 
         public static void ReleaseIomInstance(Innovator innovator)

@@ -94,7 +94,7 @@ namespace Aras.IOM
 
         internal XmlDocument Apply(XmlElement aml)
         {
-            return _connection == null ? Server.Fault("Not logged in.") : _connection.Apply(aml);
+            return _connection.Apply(aml);
         }
     }
 
