@@ -129,10 +129,10 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
 
             if (lb != null)
             {
-                LinkButton lb1 = ControlUtil.FindControlRecursivelyByClientId(this.lblStructure, this.hdnSelectedClientId.Value) as LinkButton;
-                if (lb1 != null)
+                LinkButton previousSelection = ControlUtil.FindControlRecursivelyByClientId(this.lblStructure, this.hdnSelectedClientId.Value) as LinkButton;
+                if (previousSelection != null)
                 {
-                    lb1.Style["font-weight"] = "normal";
+                    previousSelection.Style["font-weight"] = "normal";
                 }
 
                 lb.Style["font-weight"] = "bold";
@@ -586,8 +586,8 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
             {
                 result = new CRSectionContent();
 
-                DateTime? CreatedD;
-                DateTime CreatedD1;
+                DateTime? created;
+                DateTime parsedCreated;
 
                 string Ownerstr = string.Empty;
                 string description = string.Empty;
@@ -599,16 +599,16 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
                     SPList myList = mySite.RootWeb.Lists["Change Requests"];
                     foreach (SPListItem myItem in crListItems)
                     {
-                        if (DateTime.TryParse(myItem.GetFormattedValue(myList.Fields["Created"].InternalName), out CreatedD1))
-                            CreatedD = CreatedD1; 
+                        if (DateTime.TryParse(myItem.GetFormattedValue(myList.Fields["Created"].InternalName), out parsedCreated))
+                            created = parsedCreated; 
                         else
-                            CreatedD = null;
+                            created = null;
 
                         Ownerstr = myItem.GetFormattedValue(myList.Fields["Owner"].InternalName);
                         description = myItem.GetFormattedValue(myList.Fields["Description"].InternalName);
                         workflowname = myItem.GetFormattedValue(myList.Fields["Change Request Workflow"].InternalName);
                         
-                        result.AddCRItem(CreatedD, Ownerstr, description, workflowname);
+                        result.AddCRItem(created, Ownerstr, description, workflowname);
                     }
 
                 }
