@@ -29,6 +29,20 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
         
         #endregion Members
 
+        // the selected part's XML: in view state for the workspace actions, in hdnCurrentItem for the connected web part
+        private string CurrentItem
+        {
+            get
+            {
+                return this.ViewState["CurrentItem"] as string ?? string.Empty;
+            }
+            set
+            {
+                this.ViewState["CurrentItem"] = value;
+                this.hdnCurrentItem.Value = value;
+            }
+        }
+
         #region Public Properties
 
         public Dictionary<Control, string> TriggerControls
@@ -52,8 +66,7 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
                 string id = Request.QueryString["ID"];
                 if (!string.IsNullOrEmpty(id))
                 {
-                    this.hdnCurrentItem.Value = IomUtil.GetPart(id);
-                    this.ViewState["CurrentItem"] = this.hdnCurrentItem.Value;
+                    this.CurrentItem = IomUtil.GetPart(id);
                     string structureXml = IomUtil.GetPartBOM(id);
                     this.hdnCurrentStructureXml.Value = structureXml;
                     this.ViewState["CurrentStructureXml"] = structureXml;
@@ -139,8 +152,7 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
 
                 this.hdnSelectedClientId.Value = lb.ClientID;
 
-                this.hdnCurrentItem.Value = IomUtil.GetPart(lb.CommandArgument);
-                this.ViewState["CurrentItem"] = this.hdnCurrentItem.Value;
+                this.CurrentItem = IomUtil.GetPart(lb.CommandArgument);
             }
         }
 
@@ -182,12 +194,12 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
             siteName = string.Empty;
             urlThumbnail = string.Empty;
 
-            if (string.IsNullOrEmpty(this.ViewState["CurrentItem"] as string))
+            if (string.IsNullOrEmpty(this.CurrentItem))
             {
                 return null;
             }
 
-            XPathDocument soap = new XPathDocument(new StringReader(this.ViewState["CurrentItem"] as string));
+            XPathDocument soap = new XPathDocument(new StringReader(this.CurrentItem));
             XPathNavigator nav = soap.CreateNavigator();
             XmlNamespaceManager manager = new XmlNamespaceManager(nav.NameTable);
             manager.AddNamespace("SOAP-ENV", "http://schemas.xmlsoap.org/soap/envelope/");
@@ -457,10 +469,10 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
 
         private string GetPartThumbnailUrl()
         {
-            if (string.IsNullOrEmpty(this.ViewState["CurrentItem"] as string))
+            if (string.IsNullOrEmpty(this.CurrentItem))
                 return string.Empty;
 
-            XPathDocument soap = new XPathDocument(new StringReader(this.ViewState["CurrentItem"] as string));
+            XPathDocument soap = new XPathDocument(new StringReader(this.CurrentItem));
             XPathNavigator nav = soap.CreateNavigator();
             XmlNamespaceManager manager = new XmlNamespaceManager(nav.NameTable);
             manager.AddNamespace("SOAP-ENV", "http://schemas.xmlsoap.org/soap/envelope/");
