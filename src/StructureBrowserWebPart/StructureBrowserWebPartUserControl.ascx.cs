@@ -568,7 +568,7 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
             return parentFile;
         }
 
-        SPListItemCollection GetChangeRequestsSPListItems(string partID, string rootUrl)
+        SPListItemCollection GetChangeRequestsSPListItems(string partID)
         {
             SPListItemCollection result = null;
 
@@ -638,7 +638,7 @@ namespace Fenromex.SP.Innovator.WebParts.StructureBrowserWebPart
         {
             CRSectionContent result = null;
 
-            SPListItemCollection myColl = GetChangeRequestsSPListItems(partID, rootUrl);
+            SPListItemCollection myColl = GetChangeRequestsSPListItems(partID);
             
             if (myColl != null)
                 result = GetChangeRequestsSection(myColl, rootUrl);
